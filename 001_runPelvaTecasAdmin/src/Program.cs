@@ -1,0 +1,27 @@
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+
+namespace runPelvaTecasAdmin
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            System.Threading.Thread.Sleep(2000);
+            // this gets rid of the file:\\\ in the executing Assembly path
+            string exePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+            // now we just need to find the process excutable 
+            string pelvaTecPath = Path.Combine(exePath, "pelvatec.exe");
+
+            // now we need to start process pelvaTec as admin 
+            ProcessStartInfo procStartInfo = new ProcessStartInfo(pelvaTecPath);
+            // The runas verb only raises the elevation prompt through the shell, which works here
+            // because UseShellExecute defaults to true on .NET Framework.
+            procStartInfo.Verb = "runas";
+            // If the user declines the prompt, this throws a Win32Exception that nothing catches.
+            Process.Start(procStartInfo); 
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Shapes;
+using System.Windows.Input;
+using System.Windows.Media.Effects;
+using System.Windows.Documents;
+namespace pelvatec.App_Code
+{
+    public sealed partial class Country
+    {
+        public static Grid MainGrid;
+        public List<ServerInfo> Groups;
+        public MapIndicator Indicator;
+        public ToolTip HoverTip;
+        public Polyline Trace;
+        public string Caption;
+        public double Scale;
+        public int Priority;
+        public int Level;
+        public int Offset;
+        public int Span;
+        /// <summary>
+        /// One effect instance is shared by the marker and its line so both highlight together.
+        /// </summary>
+        void OnIndicatorMouseEnter(object sender, MouseEventArgs args)
+        {
+            DropShadowEffect x = new DropShadowEffect { Color = Colors.White, Opacity = 0.5 };
+            (Indicator).Effect = x;
+            Trace.Effect = x;
+        }
+        void OnIndicatorMouseLeave(object sender, MouseEventArgs args)
+        {
+            DropShadowEffect x = new DropShadowEffect { Color = Colors.White, Opacity = 3 };
+            (Indicator).Effect = x;
+            Trace.Effect = x;
+        }
+        public void BuildTooltipContent()
+        {
+            SolidColorBrush p = new SolidColorBrush(Colors.Transparent);
+            var m = new TextBlock();
+            // The caption is set only when exactly one server remains; otherwise the tooltip text
+            // stays empty.
+            if (Groups.Count == 1) { m.Text = Caption; }
+            m.TextWrapping = TextWrapping.WrapWithOverflow;
+            m.Width = 30;
+            m.FlowDirection = FlowDirection.LeftToRight;
+            m.Padding = new Thickness(12, 7, 10, 2);
+            m.VerticalAlignment = VerticalAlignment.Center;
+            m.FontStretch = FontStretches.UltraExpanded;
+            m.Margin = new Thickness(0, 15, 0, 3);
+            m.FontSize = 10;
+            m.TextAlignment = TextAlignment.Center;
+            m.Foreground = new SolidColorBrush(Colors.White);
+            ImageSource x = LoadPackImage("pelvatec", "/Resources/Images/Green_tool_tip.png");
+            ImageBrush y = new ImageBrush(x) { Stretch = Stretch.Fill, TileMode = TileMode.None };
+            m.Background = y;
+            var ae = new DockPanel { Background = p, };
+            ae.Children.Add(m);
+            // The offsets scale with the map, e.g. Scale 1 gives horizontal -17 + 3 = -14 and
+            // vertical -10, while Scale 2 gives -8.5 + 6 = -2.5 and -5.
+            ToolTip ad = new ToolTip
+            {
+                BorderThickness = new Thickness(0),
+                HasDropShadow = false,
+                Background = p,
+                BorderBrush = p,
+                Foreground = p,
+                Placement = System.Windows.Controls.Primitives.PlacementMode.Right,
+                HorizontalAlignment = HorizontalAlignment.Right,
+                HorizontalOffset = -17d / Scale + 3d * Scale,
+                VerticalOffset = -10d / Scale,
+                FlowDirection = FlowDirection.RightToLeft,
+                StaysOpen = false,
+            };
+            ad.Content = ae;
+            (Indicator).ToolTip = ad;
+        }
+        public ImageSource LoadPackImage(string assemblyName, string resourcePath)
+        {
+            return new BitmapImage(new Uri($"pack://application:,,,/{assemblyName};component/{resourcePath}", UriKind.RelativeOrAbsolute));
+        }
+        public void RefreshGroups(int purposeId = 0)
+        {
+            // A purposeId of 0 means no filtering, so Groups stays whole and the region is shown.
+            if (purposeId != 0)
+            {
+                List<ServerInfo> matches = new System.Collections.Generic.List<ServerInfo>();
+                foreach (ServerInfo x in Groups)
+                    foreach (Purpose y in x.Purposes)
+                        if (y.Id == purposeId) { matches.Add(x); break; }
+                // The filtered list replaces Groups, so a later call filters only the servers left
+                // by this one.
+                Groups = matches;
+                // BuildTooltipContent runs whatever the count, because the else takes only
+                // ShowRegion; with no matches the markers are hidden but the tooltip is still
+                // rebuilt.
+                if (Groups.Count == 0) UpdateVisibility(); else ShowRegion(); BuildTooltipContent();
+                return;
+            }
+            ShowRegion();
+        }
+        public void UpdateVisibility()
+        {
+            // Hiding also unchecks the marker's toggle, so a hidden country is never left
+            // selected.
+            Trace.Visibility = Visibility.Hidden; Indicator.Visibility = Visibility.Hidden; Indicator.Toggle.IsChecked = false;
+        }
+    }
+}
