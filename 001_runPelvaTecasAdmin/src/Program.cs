@@ -10,8 +10,8 @@ namespace runPelvaTecasAdmin
         static void Main(string[] args)
         {
             System.Threading.Thread.Sleep(2000);
-            // this gets rid of the file:\\\ in the executing Assembly path
-            string exePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+            // this turns the file:/// URI of the executing Assembly into its local folder
+            string exePath = System.IO.Path.GetDirectoryName(new System.Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             // now we just need to find the process excutable 
             string pelvaTecPath = Path.Combine(exePath, "pelvatec.exe");
 
