@@ -101,8 +101,7 @@ namespace pelvatec.App_Code
         public double Longitude { get; set; }
 
         /// <summary>
-        /// ExportFilePath is the target of SaveLines and SaveText. It is also the file passed to
-        /// print after SaveLinesToFile.
+        /// ExportFilePath is the target of SaveLines and SaveText.
         /// </summary>
         public string ExportFilePath { get; set; }
 
@@ -730,8 +729,7 @@ namespace pelvatec.App_Code
                         }
                     }
                 }
-                // The print step is handed ExportFilePath, not the path that was just written.
-                CommonUtils.Print(ExportFilePath);
+                CommonUtils.Print(path);
             }
             catch
             {
@@ -829,7 +827,7 @@ namespace pelvatec.App_Code
             SmartDNSLogFileRotation = xmlNode.Attributes["value"].Value;
             xmlNode = root.SelectSingleNode("SmartDNSVersion");
             SmartDNSVersion = xmlNode.Attributes["value"].Value;
-            xmlNode = root.SelectSingleNode("SmartDNSVersion");
+            xmlNode = root.SelectSingleNode("SmartDNSValue");
             SmartDNSValue = xmlNode.Attributes["value"].Value;
             xmlNode = root.SelectSingleNode("SmartDNSChannelVersion");
             SmartDNSChannelVersion = xmlNode.Attributes["value"].Value;
@@ -837,7 +835,7 @@ namespace pelvatec.App_Code
             SmartDNSActive = bool.Parse(xmlNode.Attributes["value"].Value);
             xmlNode = root.SelectSingleNode("OpenVPNVersion");
             OpenVPNVersion = xmlNode.Attributes["value"].Value;
-            xmlNode = root.SelectSingleNode("MalwareActive");
+            xmlNode = root.SelectSingleNode("NatFirewallState");
             NatFirewallState = bool.Parse(xmlNode.Attributes["value"].Value);
             xmlNode = root.SelectSingleNode("NatFirewallValue");
             NatFirewallValue = xmlNode.Attributes["value"].Value;
