@@ -71,9 +71,10 @@ namespace pelvatec
                 foreach (XmlNode serverNode in countryNode.SelectNodes("Server"))
                 {
                     var server = new ServerInfo { Purposes = new List<Purpose>() };
-                    foreach (var id in serverNode.Attributes["purposes"].Value.Split(' '))
+                    foreach (var idText in serverNode.Attributes["purposes"].Value.Split(' '))
                     {
-                        server.Purposes.Add(_purposes.Find(purpose => purpose.Id == int.Parse(id, NumberFormatInfo.InvariantInfo)));
+                        int id = int.Parse(idText, NumberFormatInfo.InvariantInfo);
+                        server.Purposes.Add(_purposes.Find(purpose => purpose.Id == id));
                     }
                     country.Groups.Add(server);
                 }
