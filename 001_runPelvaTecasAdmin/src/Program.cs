@@ -20,8 +20,15 @@ namespace runPelvaTecasAdmin
             // The runas verb only raises the elevation prompt through the shell, which works here
             // because UseShellExecute defaults to true on .NET Framework.
             procStartInfo.Verb = "runas";
-            // If the user declines the prompt, this throws a Win32Exception that nothing catches.
-            Process.Start(procStartInfo); 
+            // If the user declines the prompt, Start throws a Win32Exception with ERROR_CANCELLED
+            // (1223), and the launcher just ends.
+            try
+            {
+                Process.Start(procStartInfo); 
+            }
+            catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 1223)
+            {
+            }
         }
     }
 }

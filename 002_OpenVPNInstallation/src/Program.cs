@@ -290,11 +290,12 @@ namespace OpenVPNInstallation
                         openVpnKey.SetValue("priority", "NORMAL_PRIORITY_CLASS");
                         openVpnKey.SetValue("service_only", "1");
                         openVpnKey.Close();
+                        parentKey.Close();
                         Console.WriteLine("Key Created");
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        Console.WriteLine("Exception:" + ex.ToString());
                     }
                 }
                 else
@@ -347,11 +348,12 @@ namespace OpenVPNInstallation
                         openVpnKey.SetValue("priority", "NORMAL_PRIORITY_CLASS");
                         openVpnKey.SetValue("service_only", "1");
                         openVpnKey.Close();
+                        parentKey.Close();
                         Console.WriteLine("Key Created");
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        Console.WriteLine("Exception:" + ex.ToString());
                     }
                 }
 

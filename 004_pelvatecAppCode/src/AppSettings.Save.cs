@@ -87,8 +87,7 @@ namespace pelvatec.App_Code
             credentials.SetAttribute("password", Password);
             AddValue(root, "Redial", Redial);
             AddValue(root, "NameResolution", NameResolution);
-            // LoadSettings reads the RevertDns element into DefaultGateway.
-            AddValue(root, "RevertDns", DefaultGateway);
+            AddValue(root, "RevertDns", RevertDns);
             AddValue(root, "Dns", Dns);
             AddValue(root, "WindowsFirewall", WindowsFirewall);
             AddValue(root, "InternetCheck", InternetCheck);

@@ -802,7 +802,7 @@ namespace pelvatec.App_Code
             xmlNode = root.SelectSingleNode("NameResolution");
             NameResolution = xmlNode.Attributes["value"].Value;
             xmlNode = root.SelectSingleNode("RevertDns");
-            DefaultGateway = xmlNode.Attributes["value"].Value;
+            RevertDns = xmlNode.Attributes["value"].Value;
             xmlNode = root.SelectSingleNode("Dns");
             Dns = bool.Parse(xmlNode.Attributes["value"].Value);
             xmlNode = root.SelectSingleNode("WindowsFirewall");

@@ -14,6 +14,7 @@ namespace pelvatec.App_Code
     {
         public static Grid MainGrid;
         public List<ServerInfo> Groups;
+        private List<ServerInfo> allGroups;
         public MapIndicator Indicator;
         public ToolTip HoverTip;
         public Polyline Trace;
@@ -34,7 +35,7 @@ namespace pelvatec.App_Code
         }
         void OnIndicatorMouseLeave(object sender, MouseEventArgs args)
         {
-            DropShadowEffect x = new DropShadowEffect { Color = Colors.White, Opacity = 3 };
+            DropShadowEffect x = new DropShadowEffect { Color = Colors.White, Opacity = 0 };
             (Indicator).Effect = x;
             Trace.Effect = x;
         }
@@ -55,7 +56,7 @@ namespace pelvatec.App_Code
             m.FontSize = 10;
             m.TextAlignment = TextAlignment.Center;
             m.Foreground = new SolidColorBrush(Colors.White);
-            ImageSource x = LoadPackImage("pelvatec", "/Resources/Images/Green_tool_tip.png");
+            ImageSource x = LoadPackImage("pelvatec", "Resources/Images/Green_tool_tip.png");
             ImageBrush y = new ImageBrush(x) { Stretch = Stretch.Fill, TileMode = TileMode.None };
             m.Background = y;
             var ae = new DockPanel { Background = p, };
@@ -85,15 +86,16 @@ namespace pelvatec.App_Code
         }
         public void RefreshGroups(int purposeId = 0)
         {
-            // A purposeId of 0 means no filtering, so Groups stays whole and the region is shown.
+            // Each call starts again from the servers Groups held at the first call, and a
+            // purposeId of 0 means no filtering, so Groups is whole again and the region is shown.
+            if (allGroups == null) allGroups = Groups;
+            Groups = allGroups;
             if (purposeId != 0)
             {
                 List<ServerInfo> matches = new System.Collections.Generic.List<ServerInfo>();
                 foreach (ServerInfo x in Groups)
                     foreach (Purpose y in x.Purposes)
                         if (y.Id == purposeId) { matches.Add(x); break; }
-                // The filtered list replaces Groups, so a later call filters only the servers left
-                // by this one.
                 Groups = matches;
                 // BuildTooltipContent runs whatever the count, because the else takes only
                 // ShowRegion; with no matches the markers are hidden but the tooltip is still
@@ -101,7 +103,7 @@ namespace pelvatec.App_Code
                 if (Groups.Count == 0) UpdateVisibility(); else ShowRegion(); BuildTooltipContent();
                 return;
             }
-            ShowRegion();
+            ShowRegion(); BuildTooltipContent();
         }
         public void UpdateVisibility()
         {

@@ -51,8 +51,8 @@ namespace pelvatec
         }
 
         /// <summary>
-        /// RefreshGroups narrows a country's servers in place, so every choice builds the countries
-        /// again from the server list before filtering them; 0 shows them all.
+        /// Every choice builds the countries again from the server list, then filters them by the
+        /// purpose; 0 shows them all.
         /// </summary>
         private void ShowCountries(int purposeId)
         {
