@@ -16,7 +16,7 @@ namespace pelvatec
     public partial class MainWindow : Window
     {
         private readonly List<Purpose> _purposes = new List<Purpose>();
-        private readonly XmlNodeList _countryNodes;
+        private readonly List<Country> _countries = new List<Country>();
 
         public MainWindow()
         {
@@ -37,27 +37,28 @@ namespace pelvatec
                         Name = xmlNode.Attributes["name"].Value
                     });
             }
-            _countryNodes = xmlDocument.DocumentElement.SelectNodes("Countries/Country");
             purposeList.ItemsSource = _purposes;
             Country.MainGrid = map;
-            ShowCountries(0);
+            AddCountries(xmlDocument.DocumentElement.SelectNodes("Countries/Country"));
         }
 
         public Logger Logger { get; private set; }
 
         private void OnPurposeChanged(object sender, SelectionChangedEventArgs e)
         {
-            ShowCountries(((Purpose)purposeList.SelectedItem).Id);
+            foreach (var country in _countries)
+            {
+                country.RefreshGroups(((Purpose)purposeList.SelectedItem).Id);
+            }
         }
 
         /// <summary>
-        /// Every choice builds the countries again from the server list, then filters them by the
-        /// purpose; 0 shows them all.
+        /// Puts each country of the server list on the map once, with all its servers; a purpose
+        /// choice then filters them.
         /// </summary>
-        private void ShowCountries(int purposeId)
+        private void AddCountries(XmlNodeList countryNodes)
         {
-            map.Children.Clear();
-            foreach (XmlNode countryNode in _countryNodes)
+            foreach (XmlNode countryNode in countryNodes)
             {
                 var marker = Point.Parse(countryNode.Attributes["marker"].Value);
                 var country = new Country
@@ -79,7 +80,7 @@ namespace pelvatec
                     country.Groups.Add(server);
                 }
                 country.AddToMap();
-                country.RefreshGroups(purposeId);
+                _countries.Add(country);
             }
         }
     }
