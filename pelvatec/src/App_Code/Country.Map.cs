@@ -18,7 +18,7 @@ namespace pelvatec.App_Code
         }
 
         /// <summary>
-        /// Shows the marker and its line again after UpdateVisibility hid them.
+        /// Shows the marker and its line again after HideRegion hid them.
         /// </summary>
         public void ShowRegion()
         {

@@ -29,47 +29,45 @@ namespace pelvatec.App_Code
         /// </summary>
         void OnIndicatorMouseEnter(object sender, MouseEventArgs args)
         {
-            DropShadowEffect x = new DropShadowEffect { Color = Colors.White, Opacity = 0.5 };
-            (Indicator).Effect = x;
-            Trace.Effect = x;
+            DropShadowEffect shadow = new DropShadowEffect { Color = Colors.White, Opacity = 0.5 };
+            Indicator.Effect = shadow;
+            Trace.Effect = shadow;
         }
         void OnIndicatorMouseLeave(object sender, MouseEventArgs args)
         {
-            DropShadowEffect x = new DropShadowEffect { Color = Colors.White, Opacity = 0 };
-            (Indicator).Effect = x;
-            Trace.Effect = x;
+            DropShadowEffect shadow = new DropShadowEffect { Color = Colors.White, Opacity = 0 };
+            Indicator.Effect = shadow;
+            Trace.Effect = shadow;
         }
         public void BuildTooltipContent()
         {
-            SolidColorBrush p = new SolidColorBrush(Colors.Transparent);
-            var m = new TextBlock();
+            SolidColorBrush transparent = new SolidColorBrush(Colors.Transparent);
+            var label = new TextBlock();
             // The caption is set only when exactly one server remains; otherwise the tooltip text
             // stays empty.
-            if (Groups.Count == 1) { m.Text = Caption; }
-            m.TextWrapping = TextWrapping.WrapWithOverflow;
-            m.Width = 30;
-            m.FlowDirection = FlowDirection.LeftToRight;
-            m.Padding = new Thickness(12, 7, 10, 2);
-            m.VerticalAlignment = VerticalAlignment.Center;
-            m.FontStretch = FontStretches.UltraExpanded;
-            m.Margin = new Thickness(0, 15, 0, 3);
-            m.FontSize = 10;
-            m.TextAlignment = TextAlignment.Center;
-            m.Foreground = new SolidColorBrush(Colors.White);
-            ImageSource x = LoadPackImage("pelvatec", "Resources/Images/Green_tool_tip.png");
-            ImageBrush y = new ImageBrush(x) { Stretch = Stretch.Fill, TileMode = TileMode.None };
-            m.Background = y;
-            var ae = new DockPanel { Background = p, };
-            ae.Children.Add(m);
+            if (Groups.Count == 1) { label.Text = Caption; }
+            label.TextWrapping = TextWrapping.WrapWithOverflow;
+            label.Width = 30;
+            label.FlowDirection = FlowDirection.LeftToRight;
+            label.Padding = new Thickness(12, 7, 10, 2);
+            label.VerticalAlignment = VerticalAlignment.Center;
+            label.FontStretch = FontStretches.UltraExpanded;
+            label.Margin = new Thickness(0, 15, 0, 3);
+            label.FontSize = 10;
+            label.TextAlignment = TextAlignment.Center;
+            label.Foreground = new SolidColorBrush(Colors.White);
+            label.Background = new ImageBrush(LoadPackImage("pelvatec", "Resources/Images/Green_tool_tip.png")) { Stretch = Stretch.Fill, TileMode = TileMode.None };
+            var panel = new DockPanel { Background = transparent, };
+            panel.Children.Add(label);
             // The offsets scale with the map, e.g. Scale 1 gives horizontal -17 + 3 = -14 and
             // vertical -10, while Scale 2 gives -8.5 + 6 = -2.5 and -5.
-            ToolTip ad = new ToolTip
+            ToolTip toolTip = new ToolTip
             {
                 BorderThickness = new Thickness(0),
                 HasDropShadow = false,
-                Background = p,
-                BorderBrush = p,
-                Foreground = p,
+                Background = transparent,
+                BorderBrush = transparent,
+                Foreground = transparent,
                 Placement = System.Windows.Controls.Primitives.PlacementMode.Right,
                 HorizontalAlignment = HorizontalAlignment.Right,
                 HorizontalOffset = -17d / Scale + 3d * Scale,
@@ -77,8 +75,8 @@ namespace pelvatec.App_Code
                 FlowDirection = FlowDirection.RightToLeft,
                 StaysOpen = false,
             };
-            ad.Content = ae;
-            (Indicator).ToolTip = ad;
+            toolTip.Content = panel;
+            Indicator.ToolTip = toolTip;
         }
         public ImageSource LoadPackImage(string assemblyName, string resourcePath)
         {
@@ -92,20 +90,20 @@ namespace pelvatec.App_Code
             Groups = allGroups;
             if (purposeId != 0)
             {
-                List<ServerInfo> matches = new System.Collections.Generic.List<ServerInfo>();
-                foreach (ServerInfo x in Groups)
-                    foreach (Purpose y in x.Purposes)
-                        if (y.Id == purposeId) { matches.Add(x); break; }
+                List<ServerInfo> matches = new List<ServerInfo>();
+                foreach (ServerInfo server in Groups)
+                    foreach (Purpose purpose in server.Purposes)
+                        if (purpose.Id == purposeId) { matches.Add(server); break; }
                 Groups = matches;
                 // BuildTooltipContent runs whatever the count, because the else takes only
                 // ShowRegion; with no matches the markers are hidden but the tooltip is still
                 // rebuilt.
-                if (Groups.Count == 0) UpdateVisibility(); else ShowRegion(); BuildTooltipContent();
+                if (Groups.Count == 0) HideRegion(); else ShowRegion(); BuildTooltipContent();
                 return;
             }
             ShowRegion(); BuildTooltipContent();
         }
-        public void UpdateVisibility()
+        public void HideRegion()
         {
             // Hiding also unchecks the marker's toggle, so a hidden country is never left
             // selected.
