@@ -481,7 +481,7 @@ namespace pelvatec.App_Code
         /// Bound starts at zero until LoadSettings reads it from ChartSettings/Bound.
         /// </summary>
         public static readonly DependencyProperty BoundProperty =
-            DependencyProperty.Register("Bound", typeof (int), typeof (AppSettings), new PropertyMetadata(0x0));
+            DependencyProperty.Register("Bound", typeof (int), typeof (AppSettings), new PropertyMetadata(0));
 
         /// <summary>
         /// The default of 60 seconds matches the smallest entry in ChartDurations.
@@ -650,9 +650,9 @@ namespace pelvatec.App_Code
             {
                 // Setting XmlResolver to null stops the parser from fetching external entities or
                 // DTDs named in the message.
-                var xmld = new XmlDocument { XmlResolver = null };
-                xmld.LoadXml(message);
-                var root = xmld.DocumentElement;
+                var xmlDocument = new XmlDocument { XmlResolver = null };
+                xmlDocument.LoadXml(message);
+                var root = xmlDocument.DocumentElement;
                 var node = root.SelectSingleNode("ip");
                 IpAddress = node.InnerText;
                 node = root.SelectSingleNode("city");
@@ -909,9 +909,9 @@ namespace pelvatec.App_Code
             /// <summary>
             /// Holds the newly chosen encryption text.
             /// </summary>
-            public EncryptionChangedEventArgs(string Enc)
+            public EncryptionChangedEventArgs(string encryption)
             {
-                Encryption = Enc;
+                Encryption = encryption;
             }
         }
 

@@ -6,11 +6,11 @@ namespace pelvatec.App_Code
     public sealed class Purpose
     {
 
-        private int pke;
+        private int _id;
         public int Id
         {
-            get { return pke; }
-            set { pke = value; }
+            get { return _id; }
+            set { _id = value; }
         }
 
         private string _name;
