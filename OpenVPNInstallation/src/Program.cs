@@ -8,7 +8,7 @@ namespace OpenVPNInstallation
 {
     class Program
     {
-        static void Main(string[] _args)
+        static void Main(string[] args)
         {
             string IntName = "PelvaTec";
 
@@ -19,7 +19,7 @@ namespace OpenVPNInstallation
             // is the action, element 1 the install folder, element 2 the data folder. For example
             // "-install,C:\App,C:\Data" gives argument[1] = "C:\App" and argument[2] = "C:\Data".
             // Element 2 is read only by the install branch.
-            string[] argument = _args[0].Split(',');
+            string[] argument = args[0].Split(',');
             if (argument[0] == "-install")
             {
                 try
@@ -203,14 +203,14 @@ namespace OpenVPNInstallation
                 // The registry branch depends on the OS bitness, not on the bitness of this
                 // process. On a 64-bit OS, stale keys are cleared from both the native and the
                 // Wow6432Node locations, and the new key is written only under Wow6432Node.
-                if ((Environment.Is64BitOperatingSystem))
+                if (Environment.Is64BitOperatingSystem)
                 {
                     try
                     {
                         Console.WriteLine("Creating Registery Keys for OpenVPN.... ");
 
 
-                        RegistryKey existsSubKeys;
+                        RegistryKey existingKey;
                         RegistryKey defaultRegEntry;
                         // Each delete sits in its own try with an empty catch, so a failure at one
                         // location does not stop the next location or the creation of the new key.
@@ -218,8 +218,8 @@ namespace OpenVPNInstallation
                         {
 
 
-                            existsSubKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OpenVPN", true);
-                            if (existsSubKeys != null)
+                            existingKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OpenVPN", true);
+                            if (existingKey != null)
                             {
                                 Console.WriteLine("Key  Exist");
                                 defaultRegEntry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE", true);
@@ -234,7 +234,7 @@ namespace OpenVPNInstallation
                             {
                                 Console.WriteLine("Key Dont Exist");
                             }
-                            existsSubKeys.Close();
+                            existingKey.Close();
 
                         }
                         catch
@@ -246,8 +246,8 @@ namespace OpenVPNInstallation
 
 
 
-                            existsSubKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\OpenVPN", true);
-                            if (existsSubKeys != null)
+                            existingKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\OpenVPN", true);
+                            if (existingKey != null)
                             {
                                 Console.WriteLine("Key  Exist");
                                 defaultRegEntry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node", true);
@@ -255,7 +255,7 @@ namespace OpenVPNInstallation
                                 defaultRegEntry.Close();
                                 Console.WriteLine("Delete Previous Key");
                             }
-                            existsSubKeys.Close();
+                            existingKey.Close();
 
                         }
                         catch
@@ -305,14 +305,14 @@ namespace OpenVPNInstallation
                         Console.WriteLine("Creating Registery Keys for OpenVPN.... ");
 
 
-                        RegistryKey existsSubKeys;
+                        RegistryKey existingKey;
                         RegistryKey defaultRegEntry;
                         try
                         {
 
 
-                            existsSubKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OpenVPN", true);
-                            if (existsSubKeys != null)
+                            existingKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OpenVPN", true);
+                            if (existingKey != null)
                             {
                                 Console.WriteLine("Key  Exist");
                                 defaultRegEntry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE", true);
@@ -320,7 +320,7 @@ namespace OpenVPNInstallation
                                 defaultRegEntry.Close();
                                 Console.WriteLine("Delete Previous Key");
                             }
-                            existsSubKeys.Close();
+                            existingKey.Close();
 
                         }
                         catch
@@ -422,21 +422,21 @@ namespace OpenVPNInstallation
 
                 // The keys are removed from the same locations the install branch clears, so both
                 // bitness paths are covered on a 64-bit OS.
-                if ((Environment.Is64BitOperatingSystem))
+                if (Environment.Is64BitOperatingSystem)
                 {
                     try
                     {
                         Console.WriteLine("Removing openVPN Registery Keys ...");
 
 
-                        RegistryKey existsSubKeys;
+                        RegistryKey existingKey;
                         RegistryKey defaultRegEntry;
                         try
                         {
 
 
-                            existsSubKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OpenVPN", true);
-                            if (existsSubKeys != null)
+                            existingKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OpenVPN", true);
+                            if (existingKey != null)
                             {
                                 Console.WriteLine("Key  Exist");
                                 defaultRegEntry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE", true);
@@ -448,7 +448,7 @@ namespace OpenVPNInstallation
                             {
                                 Console.WriteLine("Key Dont Exist");
                             }
-                            existsSubKeys.Close();
+                            existingKey.Close();
 
                         }
                         catch
@@ -460,8 +460,8 @@ namespace OpenVPNInstallation
 
 
 
-                            existsSubKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\OpenVPN", true);
-                            if (existsSubKeys != null)
+                            existingKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\OpenVPN", true);
+                            if (existingKey != null)
                             {
                                 Console.WriteLine("Key  Exist");
                                 defaultRegEntry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node", true);
@@ -469,7 +469,7 @@ namespace OpenVPNInstallation
                                 defaultRegEntry.Close();
                                 Console.WriteLine("Delete Previous Key");
                             }
-                            existsSubKeys.Close();
+                            existingKey.Close();
 
                         }
                         catch
@@ -489,14 +489,14 @@ namespace OpenVPNInstallation
                         Console.WriteLine("Removing openVPN Registery Keys ...");
 
 
-                        RegistryKey existsSubKeys;
+                        RegistryKey existingKey;
                         RegistryKey defaultRegEntry;
                         try
                         {
 
 
-                            existsSubKeys = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OpenVPN", true);
-                            if (existsSubKeys != null)
+                            existingKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OpenVPN", true);
+                            if (existingKey != null)
                             {
                                 Console.WriteLine("Key  Exist");
                                 defaultRegEntry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE", true);
@@ -504,7 +504,7 @@ namespace OpenVPNInstallation
                                 defaultRegEntry.Close();
                                 Console.WriteLine("Delete Previous Key");
                             }
-                            existsSubKeys.Close();
+                            existingKey.Close();
 
                         }
                         catch
@@ -525,8 +525,7 @@ namespace OpenVPNInstallation
         /// </summary>
         static string ReadStream(object streamReader)
         {
-            string r = ((StreamReader)streamReader).ReadToEnd();
-            return r;
+            return ((StreamReader)streamReader).ReadToEnd();
         }
 
     }
