@@ -9,10 +9,10 @@ namespace runPelvaTecasAdmin
     {
         static void Main(string[] args)
         {
-            System.Threading.Thread.Sleep(2000);
+            Thread.Sleep(2000);
             // this turns the file:/// URI of the executing Assembly into its local folder
-            string exePath = System.IO.Path.GetDirectoryName(new System.Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
-            // now we just need to find the process excutable 
+            string exePath = Path.GetDirectoryName(new System.Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+            // now we just need to find the process executable
             string pelvaTecPath = Path.Combine(exePath, "pelvatec.exe");
 
             // now we need to start process pelvaTec as admin 
