@@ -46,9 +46,10 @@ namespace pelvatec
 
         private void OnPurposeChanged(object sender, SelectionChangedEventArgs e)
         {
+            var purposeId = ((Purpose)purposeList.SelectedItem).Id;
             foreach (var country in _countries)
             {
-                country.RefreshGroups(((Purpose)purposeList.SelectedItem).Id);
+                country.RefreshGroups(purposeId);
             }
         }
 
